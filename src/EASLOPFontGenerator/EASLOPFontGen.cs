@@ -180,7 +180,7 @@ namespace EASLOPFontGenerator
                     }
 
                     graphics.Flush();
-                    bitmap.Save(sDestPath);
+                    bitmap.Save(sDestPath.Replace('\\', Path.DirectorySeparatorChar));
                     bitmap.Dispose();
                 }
             }
@@ -210,7 +210,7 @@ namespace EASLOPFontGenerator
             int iBitMapHeight;
             try
             {
-                bitMap = (Bitmap)Bitmap.FromFile(sBitmapFontFile);
+                bitMap = (Bitmap)Bitmap.FromFile(sBitmapFontFile.Replace('\\', Path.DirectorySeparatorChar));
                 iBitMapHeight = bitMap.Height;
             }
             catch

@@ -112,6 +112,8 @@ namespace TFTFontGenerator
             }
 
             SInfoActive = SInfo;
+            if (llCharActive.Count > 0)
+                SInfoActive.llCharacterList = llCharActive;
             // Generate Active File and patch files
             int iGenCode = 0;
 
@@ -322,7 +324,7 @@ namespace TFTFontGenerator
                     }
 
                     gr.Flush();
-                    bmFontMap.Save(sGFontComb);
+                    bmFontMap.Save(sGFontComb.Replace('\\', Path.DirectorySeparatorChar));
 
                     bmFontMap.Dispose();
                 }
@@ -353,7 +355,7 @@ namespace TFTFontGenerator
             Bitmap bmGlyphMap;
             try
             {
-                bmGlyphMap = (Bitmap)Bitmap.FromFile(sGFont);
+                bmGlyphMap = (Bitmap)Bitmap.FromFile(sGFont.Replace('\\', Path.DirectorySeparatorChar));
                 int iGMapHeightLocal = bmGlyphMap.Height;
             }
             catch

@@ -1,0 +1,45 @@
+-- Stand-in for the installation's configuration database Config.mdb: every table and column that
+-- the plug-ins read, with sample rows. Build it with: sqlite3 Config.mdb < Config.sql
+CREATE TABLE [AFAS_ZoneTexts] ([Description] TEXT, [Description_Alt] TEXT);
+CREATE TABLE [AlarmType] ([Description] TEXT, [Description_alt] TEXT);
+CREATE TABLE [Channels] ([Description] TEXT, [Description_Alt] TEXT, [EngUnits] TEXT, [EngUnits_Alt] TEXT);
+CREATE TABLE [Clustering] ([Description] TEXT, [Description_alt] TEXT);
+CREATE TABLE [Diagnostic Messages] ([Messages] TEXT, [Messages_alt] TEXT);
+CREATE TABLE [Diagnostic Texts] ([Name_Desc] TEXT, [Name_Des_alt] TEXT);
+CREATE TABLE [DisplayConversion] ([Unit2_Alt] TEXT);
+CREATE TABLE [EASGeneral] ([DescriptionGEA] TEXT, [DescriptionGEA_alt] TEXT, [TagNameDM] TEXT, [DescriptionDM] TEXT, [DescriptionDM_alt] TEXT);
+CREATE TABLE [EngUnits] ([EngUnits] TEXT, [EngUnits_Alt] TEXT);
+CREATE TABLE [General] ([JobMessage] TEXT, [JobMessage_alt] TEXT, [AltFontName] TEXT, [RevisionNumber] INT);
+CREATE TABLE [GroupsGeneral] ([Description] TEXT, [Description_alt] TEXT);
+CREATE TABLE [Language] ([Language] TEXT, [Language_alt] TEXT);
+CREATE TABLE [LCD_GeneralMenu] ([Description] TEXT);
+CREATE TABLE [LCD_PL_Groups] ([Description] TEXT, [Description_Alt] TEXT);
+CREATE TABLE [LCD_PL_MainMenu] ([Description] TEXT, [Description_Alt] TEXT);
+CREATE TABLE [LCD_PL_StringList] ([Description] TEXT, [Description_Alt] TEXT);
+CREATE TABLE [LCD_PL_SubMenu] ([Description] TEXT, [Description_Alt] TEXT);
+CREATE TABLE [Mimics] ([Title] TEXT, [Title_Alt] TEXT);
+CREATE TABLE [PickTempCtrl] ([InfoText] TEXT, [InfoText_Alt] TEXT, [VarName] TEXT);
+CREATE TABLE [PickTempDlg] ([Name] TEXT, [Title] TEXT, [Title_Alt] TEXT);
+CREATE TABLE [StatusTexts] ([Default] TEXT, [Default_Alt] TEXT, [Fail] TEXT, [Fail_Alt] TEXT, [LowStatus] TEXT, [LowStatus_Alt] TEXT, [HighStatus] TEXT, [HighStatus_Alt] TEXT);
+CREATE TABLE [TreeView] ([Name_Desc] TEXT, [Name_Desc_Alt] TEXT);
+CREATE TABLE [Local Operator Panels] ([LOPNumber] INT, [IPAddress] TEXT, [UseAltLang] BIT, [UseLargeFonts] BIT);
+CREATE TABLE [Boards] ([XProcessorNumber] INT, [BoardType] INT);
+CREATE TABLE [XProcessor] ([XProcessorNumber] INT, [IPAddress] TEXT);
+
+INSERT INTO [AlarmType] VALUES ('High temperature', '高温报警');
+INSERT INTO [Channels] VALUES ('Engine speed', '主机转速', 'rpm', NULL);
+INSERT INTO [Diagnostic Messages] VALUES ('Sensor fault', '传感器故障');
+INSERT INTO [EASGeneral] VALUES ('Alarm system', '报警系统', 'DM1', 'Monitor', NULL);
+INSERT INTO [GroupsGeneral] VALUES ('Engine room', '机舱');
+INSERT INTO [Language] VALUES ('English', '中文');
+INSERT INTO [Mimics] VALUES ('Overview', '总览');
+INSERT INTO [StatusTexts] VALUES ('Normal', '正常', 'Fail', '失败', 'Low', '低', 'High', '高');
+INSERT INTO [General] VALUES ('Job done', '作业完成', 'SimSun', 1);
+INSERT INTO [TreeView] VALUES ('Tree', '树');
+INSERT INTO [Local Operator Panels] VALUES (1, '127.0.0.1', 1, 1);
+INSERT INTO [Local Operator Panels] VALUES (2, '127.0.0.2', 1, 0);
+INSERT INTO [Local Operator Panels] VALUES (3, '127.0.0.3', 0, 1);
+INSERT INTO [Boards] VALUES (1, 6022640);
+INSERT INTO [Boards] VALUES (2, 1234567);
+INSERT INTO [XProcessor] VALUES (1, '127.0.0.1');
+INSERT INTO [XProcessor] VALUES (2, '127.0.0.2');
