@@ -9,20 +9,22 @@ namespace Tests
     /// <summary>
     /// CJKEASPlugin's four entry points, called with a scratch installation as PluginHost does.
     /// </summary>
-    public class EasJobTests
+    public class EasJobTests : JobTests
     {
         private readonly CJKEASPlugin plugin = new CJKEASPlugin();
-        private readonly string sFolder = Install.NewFolder();
 
-        private byte[] Firmware()
-        {
-            return File.ReadAllBytes(Path.Combine(sFolder, "Firmware", "lp-lcd-cjk.bin"));
-        }
+        protected override int DynamicLPGen() { return plugin.DynamicLPGen(sFolder); }
+        protected override int ForceGenOnly() { return plugin.ForceGenOnly(sFolder); }
+        protected override int ForceLPGenAndUpload() { return plugin.ForceLPGenAndUpload(sFolder); }
+        protected override int UploadOnly() { return plugin.UploadOnly(sFolder); }
+        protected override string FirmwareFile { get { return "lp-lcd-cjk.bin"; } }
+        protected override string RemoteFile { get { return "lp-eas-lop.bin"; } }
+        protected override string NoPanelSql { get { return "UPDATE [Local Operator Panels] SET UseAltLang = 0"; } }
 
         [Fact]
         public void ForceGenOnly_InstallsBaseThenOneGlyphRecordPerCharacterWithCrc()
         {
-            Assert.Equal(1, plugin.ForceGenOnly(sFolder));
+            Assert.Equal(1, ForceGenOnly());
 
             byte[] baPack = Firmware();
             byte[] baBase = File.ReadAllBytes(Path.Combine(Install.Stub, "Setup", "CJKEAS", "lp-lcd-base.bin"));
@@ -38,46 +40,6 @@ namespace Tests
             Assert.Equal(Install.Crc(baPack, 4), BitConverter.ToUInt32(baPack, 0));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Install.Stub, "Firmware", "lp-lcd-cjk.bin")),
                 File.ReadAllBytes(Path.Combine(sFolder, "Firmware", "_lp-tft-cjk.bin")));
-        }
-
-        [Fact]
-        public void DynamicLPGen_UploadsOnceAndSkipsACoveredList()
-        {
-            using (Panel panel = new Panel())
-            {
-                Assert.Equal(1, plugin.DynamicLPGen(sFolder));
-                Assert.Equal(Firmware(), File.ReadAllBytes(Path.Combine(panel.Folder, "lp-eas-lop.bin")));
-
-                File.Delete(Path.Combine(panel.Folder, "lp-eas-lop.bin"));
-                Assert.Equal(0, plugin.DynamicLPGen(sFolder));
-                Assert.Empty(panel.Received());
-            }
-        }
-
-        [Fact]
-        public void ForceLPGenAndUpload_UploadsACoveredList()
-        {
-            Assert.Equal(1, plugin.ForceGenOnly(sFolder));
-            using (Panel panel = new Panel())
-            {
-                Assert.Equal(1, plugin.ForceLPGenAndUpload(sFolder));
-                Assert.Equal(Firmware(), File.ReadAllBytes(Path.Combine(panel.Folder, "lp-eas-lop.bin")));
-            }
-        }
-
-        [Fact]
-        public void UploadOnly_SendsTheFirmwareFileOnlyToFlaggedPanels()
-        {
-            using (Panel panel = new Panel())
-            {
-                Assert.Equal(1, plugin.UploadOnly(sFolder));
-                Assert.Equal(Firmware(), File.ReadAllBytes(Path.Combine(panel.Folder, "lp-eas-lop.bin")));
-
-                File.Delete(Path.Combine(panel.Folder, "lp-eas-lop.bin"));
-                Install.Sql(sFolder, "UPDATE [Local Operator Panels] SET UseAltLang = 0");
-                Assert.Equal(0, plugin.UploadOnly(sFolder));
-                Assert.Empty(panel.Received());
-            }
         }
     }
 }

@@ -10,20 +10,22 @@ namespace Tests
     /// <summary>
     /// CJKTFTPlugin's four entry points, called with a scratch installation as PluginHost does.
     /// </summary>
-    public class TftJobTests
+    public class TftJobTests : JobTests
     {
         private readonly CJKTFTPlugin plugin = new CJKTFTPlugin();
-        private readonly string sFolder = Install.NewFolder();
 
-        private byte[] Firmware()
-        {
-            return File.ReadAllBytes(Path.Combine(sFolder, "Firmware", "lp-tft-cjk.bin"));
-        }
+        protected override int DynamicLPGen() { return plugin.DynamicLPGen(sFolder); }
+        protected override int ForceGenOnly() { return plugin.ForceGenOnly(sFolder); }
+        protected override int ForceLPGenAndUpload() { return plugin.ForceLPGenAndUpload(sFolder); }
+        protected override int UploadOnly() { return plugin.UploadOnly(sFolder); }
+        protected override string FirmwareFile { get { return "lp-tft-cjk.bin"; } }
+        protected override string RemoteFile { get { return "lp-tft-cjk.bin"; } }
+        protected override string NoPanelSql { get { return "UPDATE [Boards] SET BoardType = 1"; } }
 
         [Fact]
         public void ForceGenOnly_InstallsSevenSizesIntoThePatchedBaseFile()
         {
-            Assert.Equal(1, plugin.ForceGenOnly(sFolder));
+            Assert.Equal(1, ForceGenOnly());
 
             byte[] baPack = Firmware();
             byte[] baBase = File.ReadAllBytes(Path.Combine(Install.Stub, "Setup", "CJKTFT", "lp-cjk-base.bin"));
@@ -50,46 +52,6 @@ namespace Tests
             Assert.Contains("FontFilePath=\"fonts\\lp-tft-cjk.bin\"", sXml);
             Assert.Contains("Font=\"cjk\"", sXml);
             Assert.DoesNotContain("SimSun", sXml);
-        }
-
-        [Fact]
-        public void DynamicLPGen_UploadsOnceAndSkipsACoveredList()
-        {
-            using (Panel panel = new Panel())
-            {
-                Assert.Equal(1, plugin.DynamicLPGen(sFolder));
-                Assert.Equal(Firmware(), File.ReadAllBytes(Path.Combine(panel.Folder, "lp-tft-cjk.bin")));
-
-                File.Delete(Path.Combine(panel.Folder, "lp-tft-cjk.bin"));
-                Assert.Equal(0, plugin.DynamicLPGen(sFolder));
-                Assert.Empty(panel.Received());
-            }
-        }
-
-        [Fact]
-        public void ForceLPGenAndUpload_UploadsACoveredList()
-        {
-            Assert.Equal(1, plugin.ForceGenOnly(sFolder));
-            using (Panel panel = new Panel())
-            {
-                Assert.Equal(1, plugin.ForceLPGenAndUpload(sFolder));
-                Assert.Equal(Firmware(), File.ReadAllBytes(Path.Combine(panel.Folder, "lp-tft-cjk.bin")));
-            }
-        }
-
-        [Fact]
-        public void UploadOnly_SendsTheFirmwareFileOnlyToTftBoards()
-        {
-            using (Panel panel = new Panel())
-            {
-                Assert.Equal(1, plugin.UploadOnly(sFolder));
-                Assert.Equal(Firmware(), File.ReadAllBytes(Path.Combine(panel.Folder, "lp-tft-cjk.bin")));
-
-                File.Delete(Path.Combine(panel.Folder, "lp-tft-cjk.bin"));
-                Install.Sql(sFolder, "UPDATE [Boards] SET BoardType = 1");
-                Assert.Equal(0, plugin.UploadOnly(sFolder));
-                Assert.Empty(panel.Received());
-            }
         }
     }
 }

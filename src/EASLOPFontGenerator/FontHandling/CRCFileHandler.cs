@@ -5,7 +5,7 @@ using TFTFontGenerator.TFTFontHandling;
 namespace EASLOPFontGenerator.FontHandling
 {
     /// <summary>
-    /// Patches an LP file's CRC: the generic CRC of the PowerBase code (CRCCalculator) over the
+    /// Patches an LP file's CRC: the project's CRC (CRCCalculator) over the
     /// bytes after the first four, stored in those four as a little-endian UInt32.
     /// </summary>
     internal class CRCFileHandler
