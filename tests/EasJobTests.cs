@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using CJKEAS_Support_Plugin;
@@ -40,6 +41,27 @@ namespace Tests
             Assert.Equal(Install.Crc(baPack, 4), BitConverter.ToUInt32(baPack, 0));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Install.Stub, "Firmware", "lp-lcd-cjk.bin")),
                 File.ReadAllBytes(Path.Combine(sFolder, "Firmware", "_lp-tft-cjk.bin")));
+
+            // The row under each cell holds only its frame and the code pixel: no glyph reaches it.
+            using (Bitmap bmSheet = new Bitmap(Path.Combine(sFolder, "Setup", "CJKEAS", "Generated", "Font_SimSun_16_16.bmp")))
+            {
+                for (int y = 17; y < bmSheet.Height; y += 18)
+                {
+                    for (int x = 0; x < bmSheet.Width; x++)
+                    {
+                        Color clPixel = bmSheet.GetPixel(x, y);
+                        Assert.True(x % 18 == 1 || clPixel.A == 0 || clPixel.ToArgb() == Color.Red.ToArgb(), string.Format("glyph pixel at {0},{1}", x, y));
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ForceGenOnly_FallsBackToSimSunWithoutAFontName()
+        {
+            Install.Sql(sFolder, "UPDATE [General] SET AltFontName = NULL");
+            Assert.Equal(1, ForceGenOnly());
+            Assert.True(File.Exists(Path.Combine(sFolder, "Setup", "CJKEAS", "Generated", "Font_simsun_16_16.bmp")));
         }
     }
 }

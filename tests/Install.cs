@@ -15,10 +15,10 @@ namespace Tests
     /// </summary>
     internal static class Install
     {
-        // CJK texts of Setup/Config.sql: those of the tables that both plug-ins read, the part of
-        // them in tables before Mimics, and those of the tables that only the TFT plug-in reads.
-        internal const string EasTextsBeforeMimics = "高温报警主机转速传感器故障报警系统机舱中文";
-        internal const string EasTableTexts = EasTextsBeforeMimics + "总览正常失败低高";
+        // CJK texts of Setup/Config.sql: those of the table Mimics, those of all the tables that
+        // both plug-ins read, and those of the tables that only the TFT plug-in reads.
+        internal const string MimicsTexts = "总览";
+        internal const string EasTableTexts = "高温报警主机转速传感器故障报警系统机舱中文" + MimicsTexts + "正常失败低高";
         internal const string TftOnlyTableTexts = "作业完成树";
         // CJK texts of the visualization XML and of AltLanguage.xls below its header row.
         internal const string XmlTexts = "左舷主机燃油压力右舷主机冷却水温度启动滑油泵停止发电机并车空压机运行日用柜液位";

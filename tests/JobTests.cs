@@ -51,6 +51,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedInstallStopsTheRunBeforeAnyUpload()
+        {
+            // A folder where the backup of the firmware file goes makes its move fail.
+            Directory.CreateDirectory(Path.Combine(sFolder, "Firmware", "_lp-tft-cjk.bin"));
+            byte[] baOld = Firmware();
+            using (Panel panel = new Panel())
+            {
+                Assert.Equal(0, DynamicLPGen());
+                Assert.Equal(0, ForceLPGenAndUpload());
+                Assert.Equal(0, ForceGenOnly());
+                Assert.Empty(panel.Received());
+            }
+            Assert.Equal(baOld, Firmware());
+        }
+
+        [Fact]
         public void UploadOnly_SendsTheFirmwareFileOnlyToPanelsOfItsKind()
         {
             using (Panel panel = new Panel())

@@ -26,16 +26,16 @@ namespace Tests
         }
 
         [Fact]
-        public void LOPLanguagExtraction_GivesSortedDistinctCharactersOfTheTablesReadBeforeAFailure()
+        public void LOPLanguagExtraction_GivesSortedDistinctCharactersOfEveryReadableTable()
         {
             string sFolder = Install.NewFolder();
             Assert.Equal(Install.Cjk(Install.EasTableTexts), new string(easHandler.LOPLanguagExtraction(Config(sFolder)).ToArray()));
             Assert.Equal(Install.Cjk(Install.EasTableTexts + Install.TftOnlyTableTexts), new string(tftHandler.LOPLanguagExtraction(Config(sFolder)).ToArray()));
 
             Install.Sql(sFolder, "DROP TABLE [Mimics]");
-            Assert.Equal(Install.Cjk(Install.EasTextsBeforeMimics), new string(easHandler.LOPLanguagExtraction(Config(sFolder)).ToArray()));
-            // The TFT list reads General before Mimics, and TreeView after it.
-            Assert.Equal(Install.Cjk(Install.EasTextsBeforeMimics + "作业完成"), new string(tftHandler.LOPLanguagExtraction(Config(sFolder)).ToArray()));
+            string sWithoutMimics = Install.EasTableTexts.Replace(Install.MimicsTexts, "");
+            Assert.Equal(Install.Cjk(sWithoutMimics), new string(easHandler.LOPLanguagExtraction(Config(sFolder)).ToArray()));
+            Assert.Equal(Install.Cjk(sWithoutMimics + Install.TftOnlyTableTexts), new string(tftHandler.LOPLanguagExtraction(Config(sFolder)).ToArray()));
         }
 
         [Fact]
@@ -49,6 +49,15 @@ namespace Tests
             tftHandler.IdentifyXPs(Config(sFolder), ref llNumbers, ref llIPs);
             Assert.Equal(new[] { 1 }, llNumbers);
             Assert.Equal(new[] { "127.0.0.1" }, llIPs);
+
+            // The IPs stay in step with the XP numbers: the first row of an XP with several, none
+            // for one with no row.
+            Install.Sql(sFolder, "INSERT INTO [XProcessor] VALUES (1, '127.0.0.9'); INSERT INTO [Boards] VALUES (3, 930980), (4, 6022641); INSERT INTO [XProcessor] VALUES (4, '127.0.0.4')");
+            llNumbers.Clear();
+            llIPs.Clear();
+            tftHandler.IdentifyXPs(Config(sFolder), ref llNumbers, ref llIPs);
+            Assert.Equal(new[] { 1, 3, 4 }, llNumbers);
+            Assert.Equal(new[] { "127.0.0.1", null, "127.0.0.4" }, llIPs);
         }
 
         [Fact]

@@ -23,6 +23,19 @@ namespace Tests
         protected override string NoPanelSql { get { return "UPDATE [Boards] SET BoardType = 1"; } }
 
         [Fact]
+        public void DynamicLPGen_RecordsAListThatGrew()
+        {
+            Install.Sql(sFolder, NoPanelSql);
+            Assert.Equal(1, ForceGenOnly());
+            Install.Sql(sFolder, "INSERT INTO [Language] VALUES ('Japanese', '日本語')");
+            DynamicLPGen();
+
+            string sExisting = Encoding.Unicode.GetString(File.ReadAllBytes(Path.Combine(sFolder, "Setup", "CJKTFT", "Debug", "ExistingList.bin")));
+            Assert.Contains("日", sExisting);
+            Assert.Contains("語", sExisting);
+        }
+
+        [Fact]
         public void ForceGenOnly_InstallsSevenSizesIntoThePatchedBaseFile()
         {
             Assert.Equal(1, ForceGenOnly());

@@ -51,9 +51,11 @@ namespace CJKEAS_Support_Plugin
                 Console.WriteLine("Error:Could not successfully generate Font Files.");
                 return iRetVal;
             }
-            // The return value of MoveFiles is ignored, so a failed copy still goes on to upload
-            // whatever file is in the firmware folder.
-            MoveFiles(sPraxisFolderLoc);
+            // A failed backup or copy stops the run, so no stale firmware file is uploaded.
+            if (MoveFiles(sPraxisFolderLoc) != 1)
+            {
+                return 0;
+            }
             Console.WriteLine("Uploading Font Files to EAS LOPs.");
             iRetVal = Uploader(ref llXPs, sPraxisFolderLoc);
             if (iRetVal == 0)
@@ -80,7 +82,10 @@ namespace CJKEAS_Support_Plugin
             {
                 return 0;
             }
-            MoveFiles(sPraxisFolderLoc);
+            if(MoveFiles(sPraxisFolderLoc) != 1)
+            {
+                return 0;
+            }
             return 1;
         }
 
@@ -113,7 +118,10 @@ namespace CJKEAS_Support_Plugin
                 Console.WriteLine("Error:Could not successfully generate Font Files.");
                 return iRetVal;
             }
-            MoveFiles(sPraxisFolderLoc);
+            if(MoveFiles(sPraxisFolderLoc) != 1)
+            {
+                return 0;
+            }
             Console.WriteLine("Uploading Font Files to EAS LOPs.");
             iRetVal = Uploader(ref llXPs, sPraxisFolderLoc);
             if(iRetVal == 0)
@@ -280,7 +288,7 @@ namespace CJKEAS_Support_Plugin
 
         /// <summary>
         /// Returns AltFontName from the General row with the lowest RevisionNumber, or "simsun"
-        /// when the table has no rows.
+        /// when the table has no rows or the value is null.
         /// </summary>
         private string ReadTableGeneral(string strPath)
         {
@@ -293,9 +301,9 @@ namespace CJKEAS_Support_Plugin
                 oReader = oCommand.ExecuteReader();
                 if (oReader.Read())
                 {
-                    // A DBNull value in this column makes the cast throw; only an empty result
-                    // falls back to "simsun".
-                    strAltFontName = (string)oReader.GetValue(oReader.GetOrdinal("AltFontName"));
+                    // A DBNull value yields null through the as cast and so falls back to
+                    // "simsun".
+                    strAltFontName = oReader.GetValue(oReader.GetOrdinal("AltFontName")) as string;
                 }
                 oConn.Close();
             }

@@ -57,9 +57,11 @@ namespace CJK_TFT_Plugin
             {
                 return 0;
             }
-            // The return value of MoveFiles is ignored, so the upload still runs from the firmware
-            // folder even if the copy failed.
-            MoveFiles(sPraxisFolderLoc);
+            // A failed backup or copy stops the run, so no stale firmware file is uploaded.
+            if (MoveFiles(sPraxisFolderLoc) != 1)
+            {
+                return 0;
+            }
             //Check if we actually have XP IPs to upload to, if none this normally means that we are in a too early stage of the LOPS configuration
             //process. It was decided that this was not cause for an error.
             if (llXPIPs.Count < 1)
@@ -99,7 +101,10 @@ namespace CJK_TFT_Plugin
             {
                 return 0;
             }
-            MoveFiles(sPraxisFolderLoc);
+            if (MoveFiles(sPraxisFolderLoc) != 1)
+            {
+                return 0;
+            }
             return 1;
         }
 
@@ -128,7 +133,10 @@ namespace CJK_TFT_Plugin
             {
                 return 0;
             }
-            MoveFiles(sPraxisFolderLoc);
+            if (MoveFiles(sPraxisFolderLoc) != 1)
+            {
+                return 0;
+            }
             //Check if we actually have XP IPs to upload to, if none this normally means that we are in a too early stage of the LOPS configuration
             //process. It was decided that this was not cause for an error.
             if (llXPIPs.Count < 1)
@@ -228,7 +236,7 @@ namespace CJK_TFT_Plugin
             //Sort the lists and join them together.
             //We sort both individually because it is in theory faster with small quantities of chars
             //Plus the Merge Sort functions are recursive and thus do take a good bit of memory from the stack, so its best to limit the char count
-            if (llCJKList.Count < llLopLang.Count)
+            if (llLopLang != null && llCJKList.Count < llLopLang.Count)
             {
                 // JoinLists may replace the target with the source when the target is empty, which
                 // is why both are passed by ref.

@@ -23,8 +23,8 @@ namespace EASLOPFontGenerator
         }
 
         /// <summary>
-        /// On a connection or query failure, returns the tables filled so far, so a later table
-        /// error still leaves the earlier ones.
+        /// On a connection failure, returns an empty set; a table that cannot be read is left out
+        /// and the tables after it are still read.
         /// </summary>
         private DataSet ReadFromDatabase(string sPraxisConfigLoc)
         {
@@ -64,7 +64,14 @@ namespace EASLOPFontGenerator
                     daCtrlAdap.SelectCommand = queryCtrlHlist;
                     // Each table is filled under its own name, giving one DataTable per entry in
                     // pdtTableCollection.
-                    daCtrlAdap.Fill(dsDataSet, pdtTableCollection[i].name);
+                    try
+                    {
+                        daCtrlAdap.Fill(dsDataSet, pdtTableCollection[i].name);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("Error: Failed to read table {0} from the DataBase.\n{1}", pdtTableCollection[i].name, e.Message);
+                    }
                 }
             } 
             catch(Exception e) {

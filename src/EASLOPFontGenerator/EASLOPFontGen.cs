@@ -99,6 +99,7 @@ namespace EASLOPFontGenerator
             catch
             {
                 Console.Write("Error: Directory could not be created or is non accessable");
+                font.Dispose();
                 return;
             }
 
@@ -159,13 +160,16 @@ namespace EASLOPFontGenerator
 
                         //Draw the string
                         Color textColor = Color.Black;
-                        // The y offset of 3 moves the glyph down inside its cell, so the top rows
-                        // can clip against the frame.
-                        Rectangle rect = new Rectangle(iPosX + 1, iPosY + 3, iCharWidth, iCharHeight);
-                        graphics.DrawString( sChar, font, new SolidBrush( textColor ), rect, sfTextFormatting );
+                        // The glyph is drawn into the cell interior, the rows that the binary
+                        // stage reads.
+                        Rectangle rect = new Rectangle(iPosX + 1, iPosY + 1, iCharWidth, iCharHeight);
+                        using (SolidBrush sbText = new SolidBrush( textColor ), sbColor = new SolidBrush(color))
+                        {
+                            graphics.DrawString( sChar, font, sbText, rect, sfTextFormatting );
 
-                        //Draw a color coded pixel under the character denoting the LCD coordinates location
-                        graphics.FillRectangle(new SolidBrush(color), iPosX + 1, iPosY + iCharHeight + 1, 1, 1);
+                            //Draw a color coded pixel under the character denoting the LCD coordinates location
+                            graphics.FillRectangle(sbColor, iPosX + 1, iPosY + iCharHeight + 1, 1, 1);
+                        }
 
                         iCharCount++;
                         iPosX += iCharWidth + 2;
@@ -184,6 +188,8 @@ namespace EASLOPFontGenerator
                     bitmap.Dispose();
                 }
             }
+            sfTextFormatting.Dispose();
+            font.Dispose();
 
             return;
         }
@@ -256,8 +262,7 @@ namespace EASLOPFontGenerator
             catch
             {
                 Console.WriteLine("Error: fnGenerateBinFile could not create or access write directory.");
-                // When this path is taken, bitMap is not disposed and the bitmap file stays
-                // locked.
+                bitMap.Dispose();
                 return;
             }
 
@@ -328,7 +333,7 @@ namespace EASLOPFontGenerator
                                         // Frame and background pixels also have nonzero alpha, so
                                         // every pixel of a cell sets a bit unless it is
                                         // transparent.
-                                        bAccum |= (byte)(1 << byBitIdx);
+                                        bAccum |= (byte)(1 << iInlineBitCount);
                                     }
 
                                     ++iInlineBitCount;

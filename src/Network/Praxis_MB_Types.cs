@@ -291,14 +291,13 @@ namespace Network
             }
 
             ufpPayLoad.Message = pmMsg;
-            fnTransmitData();
-            return 1;
+            return fnTransmitData();
         }
 
         /// <summary>
-        /// Function to transmit the data to the x-Processor
+        /// Function to transmit the data to the x-Processor; returns 1 when it was sent, 0 otherwise
         /// </summary>
-        private void fnTransmitData()
+        private int fnTransmitData()
         {
             string sIPAddress = fnReturnIPAddress();
             UdpClient udpClientTX = new UdpClient(sIPAddress, iPortNumber);
@@ -333,12 +332,17 @@ namespace Network
                 // UdpClient class provides a way to send data without the need for explicitly creating a
                 // socket. Specifiy The IP Address and Port Number when the object is instantiated.
                 udpClientTX.Send(bytes, bytes.Length);
-                udpClientTX.Close();
             }
             catch
             {
                 Console.WriteLine("Send on Socket Error");
+                return 0;
             }
+            finally
+            {
+                udpClientTX.Close();
+            }
+            return 1;
         }
 
         // Convert the Payload to a byte array for transmission

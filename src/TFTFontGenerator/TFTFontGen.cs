@@ -171,6 +171,8 @@ namespace TFTFontGenerator
             catch
             {
                 Console.Write("Error: Directory could not be created or is non accessable");
+                oBitmapFont.Dispose();
+                oPreProccesingFont.Dispose();
                 return;
             }
 
@@ -300,16 +302,19 @@ namespace TFTFontGenerator
 
                         // Throwing everything off by 1 pixel it seems -- hence the extra fifth parameter (1)
                         Rectangle OutlineRect = new Rectangle(uiWController + CorrectFactorX - boundingBoxes[uiIndex].Left + 1, uiHController + CorrectFactorY, iBitWidth, iBitHeight);
-                        gr.DrawString(sChar, oBitmapFont, new SolidBrush(cPicturedFontGlyphColor), OutlineRect, format);
+                        using (SolidBrush sbGlyph = new SolidBrush(cPicturedFontGlyphColor), sbCode = new SolidBrush(cFontColor))
+                        {
+                            gr.DrawString(sChar, oBitmapFont, sbGlyph, OutlineRect, format);
 
-                        RectangleF szMeasure = gr.MeasureCharacterRanges(sChar, oPreProccesingFont, OutlineRect, format)[0].GetBounds(gr);
-                        // Writes the code pixel just below the glyph area; fnGenerateBinFile reads
-                        // this pixel back to recover the character code.
-                        gr.FillRectangle(new SolidBrush(cFontColor),
-                            uiWController + 1,
-                            uiHController + iBitHeight + 1,
-                            1,
-                            1);
+                            RectangleF szMeasure = gr.MeasureCharacterRanges(sChar, oPreProccesingFont, OutlineRect, format)[0].GetBounds(gr);
+                            // Writes the code pixel just below the glyph area; fnGenerateBinFile reads
+                            // this pixel back to recover the character code.
+                            gr.FillRectangle(sbCode,
+                                uiWController + 1,
+                                uiHController + iBitHeight + 1,
+                                1,
+                                1);
+                        }
 
                         uiCharIndex++;
                         uiWController += iBitWidth + 2;
@@ -329,7 +334,9 @@ namespace TFTFontGenerator
                     bmFontMap.Dispose();
                 }
             }
-
+            format.Dispose();
+            oBitmapFont.Dispose();
+            oPreProccesingFont.Dispose();
         }
 
 
@@ -377,6 +384,7 @@ namespace TFTFontGenerator
             catch
             {
                 Console.WriteLine("Error: fnGenerateBinFile could not find or access base file.");
+                bmGlyphMap.Dispose();
                 return;
             }
 
@@ -419,6 +427,7 @@ namespace TFTFontGenerator
             catch
             {
                 Console.WriteLine("Error: fnGenerateBinFile could not create or access write directory.");
+                bmGlyphMap.Dispose();
                 return;
             }
 
@@ -442,6 +451,7 @@ namespace TFTFontGenerator
                 if (btFontIDString == null)
                 {
                     Console.WriteLine("Error: ID String of font size could not be determined");
+                    bmGlyphMap.Dispose();
                     return;
                 }
 
@@ -450,6 +460,7 @@ namespace TFTFontGenerator
                 if (fnLocatePattern(ref btBaseFont, ref btFontIDString, ref uiPointerHolder) < 0)
                 {
                     Console.WriteLine("Error: Could not find font information within base file header.");
+                    bmGlyphMap.Dispose();
                     return;
                 }
 

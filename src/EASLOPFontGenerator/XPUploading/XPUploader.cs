@@ -47,10 +47,9 @@ namespace EASLOPFontGenerator.XPUploading
             }
 
             // Waiting on each event in turn still waits for all of them, whatever order they
-            // finish in. Every callback sets its event, because the upload returns rather than
-            // throwing on a TFTP failure.
+            // finish in. Every callback sets its event, even when the upload throws.
             foreach (ManualResetEvent sDoneEvent in doneEvents)
-            { sDoneEvent.WaitOne(); }
+            { sDoneEvent.WaitOne(); sDoneEvent.Close(); }
 
             return 1;
         }
@@ -95,20 +94,26 @@ namespace EASLOPFontGenerator.XPUploading
         {
             int threadIndex = (int)threadContext;
             Console.WriteLine("Upload {0} started...", threadIndex + 1);
-            // The result is stored but not returned; each panel's outcome appears only on the
-            // console.
-            iUploadResult = UploadFileToXP(XPIP);
-            Console.WriteLine("Upload {0} finished", threadIndex + 1);
-            // Setting the event last means the waiting uploader cannot return while this thread is
-            // still writing output.
-            _doneEvent.Set();
+            try
+            {
+                // The result is stored but not returned; each panel's outcome appears only on the
+                // console.
+                iUploadResult = UploadFileToXP(XPIP);
+                Console.WriteLine("Upload {0} finished", threadIndex + 1);
+            }
+            finally
+            {
+                // Setting the event last means the waiting uploader cannot return while this thread
+                // is still writing output; it is set even when the upload throws.
+                _doneEvent.Set();
+            }
         }
 
         /// <summary>
         /// Method responsible for uploading a binary file to an XP from a given folder using TFTP.
         /// </summary>
         /// <param name="sXPIPAddress">IP Address of the remote XP, in "192.168.1.x" format.</param>
-        /// <returns>Execution signal 0 if the TFTP attempt fails, 1 otherwise.</returns>
+        /// <returns>Execution signal 1 if the file was sent, 0 otherwise.</returns>
         internal int UploadFileToXP(string sXPIPAddress)
         {
             int itraverseVar;
@@ -141,7 +146,7 @@ namespace EASLOPFontGenerator.XPUploading
                 // the reset.
                 for (itraverseVar = 0; itraverseVar < iStableXPWaitTries && iXPPingResult == 0; itraverseVar++)
                     iXPPingResult = XPPinger(sXPIPAddress, iXPPingTries); // To check if the XP is back up.
-                // If the panel never returns, no upload happens and the method still returns 1.
+                // If the panel never returns, no upload happens and the method returns 0.
                 if (iXPPingResult == 1)
                 {
                     TFTPClient tftpClient = new TFTPClient(sXPIPAddress);
@@ -151,9 +156,9 @@ namespace EASLOPFontGenerator.XPUploading
                         // The file is sent in 512-byte blocks, the standard TFTP block size.
                         tftpClient.Put(sXPRemoteFile, sLPFileLoc, 512); // Loading .lp file to XP.
                     }
-                    catch
+                    catch (Exception e)
                     {
-                        Console.WriteLine("Error in TFTP attempt.");
+                        Console.WriteLine("Error in TFTP attempt.\n{0}", e.Message);
                         return 0;
                     }
 
@@ -165,7 +170,7 @@ namespace EASLOPFontGenerator.XPUploading
             {
                 Console.WriteLine("Could not upload LP file: XP at {0} could not be found", sXPIPAddress);
             }
-            return 1;
+            return iXPPingResult;
         }
 
         /// <summary>
@@ -194,9 +199,12 @@ namespace EASLOPFontGenerator.XPUploading
                 {
                 }
                 if (feedbackReply != null && feedbackReply.Status == IPStatus.Success)
+                {
+                    feedbackPing.Dispose();
                     return 1;
+                }
             }
-            
+            feedbackPing.Dispose();
             return 0;
         }
     }

@@ -41,6 +41,7 @@ namespace TFTFontGenerator.TFTFontHandling
             // trailing byte is ignored.
             if (llListToSearch.Count > existingFont.Length / 2)
             {
+                existingFont.Close();
                 return 0;
             }
             
@@ -52,10 +53,12 @@ namespace TFTFontGenerator.TFTFontHandling
             if (charListToCheck.Length == 0)
             {
                 Console.WriteLine("Error: List to Search is Empty or does not exist.");
+                existingFont.Close();
                 return 0;
             }
             if (charListToCheck.Length > existingFontCount)
             {
+                existingFont.Close();
                 return 0;
             }
             BinaryReader binreader = new BinaryReader(existingFont);

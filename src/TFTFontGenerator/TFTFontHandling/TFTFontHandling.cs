@@ -83,8 +83,8 @@ namespace TFTFontGenerator.TFTFontHandling
         }
 
         /// <summary>
-        /// Returns every table that loaded before the first failure; on a connection or query error
-        /// it logs and returns what it has, possibly an empty DataSet.
+        /// Returns every table that loaded; a table that cannot be read is logged and left out, and
+        /// on a connection error the DataSet is empty.
         /// </summary>
         private DataSet ReadFromDatabase(string sPraxisConfigLoc)
         {
@@ -155,8 +155,8 @@ namespace TFTFontGenerator.TFTFontHandling
                 string[] columnQuerry;
                 string completeColumnQuerry;
 
-                // A missing table or column throws and ends the whole loop, so tables listed after
-                // the failing one are never read.
+                // A missing table or column is logged and skipped, so the tables listed after it
+                // are still read.
                 for(int iTableIndex = 0; iTableIndex < pdtTableCollection.Length; iTableIndex++)
                 {
                     columnQuerry = pdtTableCollection[iTableIndex].columns;
@@ -178,7 +178,14 @@ namespace TFTFontGenerator.TFTFontHandling
 
                     // Each table is filled under its own name, so later code can walk
                     // dsConfigData.Tables without knowing the names.
-                    da.Fill(dsConfigData, pdtTableCollection[iTableIndex].name);
+                    try
+                    {
+                        da.Fill(dsConfigData, pdtTableCollection[iTableIndex].name);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("Error: Failed to read table {0} from the DataBase.\n{1}", pdtTableCollection[iTableIndex].name, ex.Message);
+                    }
                 }
             }
             catch (Exception ex)
@@ -482,11 +489,11 @@ namespace TFTFontGenerator.TFTFontHandling
                     Console.WriteLine("AltLanguage file: {0}, can't be loaded.", fileLocation);
                     return null;
                 }
-                // The workbook must have at least three sheets, otherwise indexing Worksheets[1]
-                // or [2] throws, even though only the first sheet is read.
+                // Only the first sheet is read; a workbook with fewer than three sheets leaves the
+                // missing ones null.
                 masterWORKBOOKSheet = masterWorkbook.Worksheets[0];
-                Worksheet englishLanguageSheet = masterWorkbook.Worksheets[1];
-                Worksheet altLanguageSheet = masterWorkbook.Worksheets[2];
+                Worksheet englishLanguageSheet = masterWorkbook.Worksheets.Count > 1 ? masterWorkbook.Worksheets[1] : null;
+                Worksheet altLanguageSheet = masterWorkbook.Worksheets.Count > 2 ? masterWorkbook.Worksheets[2] : null;
                 // Requires more than one row; the first row is skipped as a header, and only
                 // columns 0 and 1 are collected.
                 if (masterWORKBOOKSheet.Cells.FirstRowIndex < masterWORKBOOKSheet.Cells.LastRowIndex)

@@ -111,10 +111,8 @@ namespace TFTFontGenerator.TFTIdentification
             }
 
             fnXPNumPopulater(ref dtBoardsTable, ref llXPNumbers );
-            // llXPNumbers is passed by ref but the populater only appends, so this check never
-            // fires for a list the caller created; an empty result is not caught here and yields
-            // an empty IP list with a return of 1.
-            if( llXPNumbers == null ) {
+            // An empty result means no XP of a TFT type, reported as a failure.
+            if( llXPNumbers == null || llXPNumbers.Count == 0 ) {
                 Console.WriteLine("No XPs within Config.mdb found to be assigned of TFT types.");
                 return 0;
             }
@@ -133,9 +131,8 @@ namespace TFTFontGenerator.TFTIdentification
                 Console.WriteLine("Error: \"XProcessor\" Table was not found in the dataset.");
                 return 0;
             }
-            // Produces one IP per matching XProcessor row for each XP number, in XP order; an XP
-            // number with no row adds nothing, and one with duplicate rows adds more than one, so
-            // the two lists may differ in length.
+            // Produces one IP for each XP number, in XP order: that of its first XProcessor row,
+            // or null when it has none, so the two lists have the same length.
             fnIPPopulator( ref dtXprocessorTable, ref llXPNumbers, ref llXPIPs );
             #endregion
             return 1;
@@ -231,15 +228,17 @@ namespace TFTFontGenerator.TFTIdentification
                 return;
             }
 
-            // Scans every row for each XP number; with n XPs and m rows this makes n times m
-            // comparisons, for example 10 XPs and 50 rows give 500.
+            // Scans the rows for each XP number up to its first match; with n XPs and m rows this
+            // makes at most n times m comparisons, for example 10 XPs and 50 rows give 500.
             foreach( int iXPNum in llXPNums ) {
-                for( int ind=0; ind < rows.Count; ind++ ) {
+                string sXPIP = null;
+                for( int ind=0; ind < rows.Count && sXPIP == null; ind++ ) {
                     if( (int)rows[ind][iXPNumColInd] == iXPNum ) {
                         // Throws on a DBNull IP value because of the direct string cast.
-                        llIPList.AddLast((string)rows[ind][iXPIPColInd]);
+                        sXPIP = (string)rows[ind][iXPIPColInd];
                     }
                 }
+                llIPList.AddLast(sXPIP);
             }
         }
 

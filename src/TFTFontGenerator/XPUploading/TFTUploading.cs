@@ -49,6 +49,7 @@ namespace TFTFontGenerator.XPUploading
             foreach (var ev in manualEvents)
             {
                 ev.WaitOne();
+                ev.Close();
             }
 
             return 1;
@@ -80,10 +81,16 @@ namespace TFTFontGenerator.XPUploading
             int threadIdx = (int)threadContext;
             // Writeline about to confirm process is executing
             Console.WriteLine("Upload {0} started...", threadIdx + 1);
-            iUploadResult = UploadFileToXP(XPIP);
-            Console.WriteLine("Upload {0} finished", threadIdx + 1);
-            // Must run even on failure; otherwise LPUpload waits forever for this event.
-            _doneEvent.Set();
+            try
+            {
+                iUploadResult = UploadFileToXP(XPIP);
+                Console.WriteLine("Upload {0} finished", threadIdx + 1);
+            }
+            finally
+            {
+                // Must run even on failure; otherwise LPUpload waits forever for this event.
+                _doneEvent.Set();
+            }
         }
 
         // Actually tries to upload the file
@@ -136,9 +143,9 @@ namespace TFTFontGenerator.XPUploading
                         // TFTP put with 512-byte blocks to the fixed remote name lp-tft-cjk.bin.
                         XPTftpCli.Put(sXPRemoteFile, sLPFileLoc, 512);
                     }
-                    catch
+                    catch (Exception e)
                     {
-                        Console.WriteLine("Error in TFTP attempt.");
+                        Console.WriteLine("Error in TFTP attempt.\n{0}", e.Message);
 
                         return 0;
                     }
@@ -152,9 +159,8 @@ namespace TFTFontGenerator.XPUploading
             {
                 Console.WriteLine("Could not upload LP file: XP at {0} could not be found", sXPIPAddress);
             }
-            // Also returns 1 when the unit never answers after the reset, or cannot be found at
-            // all.
-            return 1;
+            // Returns 0 when the unit never answers after the reset, or cannot be found at all.
+            return iPingableResult;
         }
 
         // Auxiliar pinger
@@ -177,9 +183,11 @@ namespace TFTFontGenerator.XPUploading
 
                 if (pingR != null && pingR.Status == IPStatus.Success)
                 {
+                    pingXP.Dispose();
                     return 1;
                 }
             }
+            pingXP.Dispose();
             return 0;
         }
     }
