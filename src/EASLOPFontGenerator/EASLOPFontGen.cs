@@ -163,13 +163,14 @@ namespace EASLOPFontGenerator
                         // The glyph is drawn into the cell interior, the rows that the binary
                         // stage reads.
                         Rectangle rect = new Rectangle(iPosX + 1, iPosY + 1, iCharWidth, iCharHeight);
-                        using (SolidBrush sbText = new SolidBrush( textColor ), sbColor = new SolidBrush(color))
-                        {
-                            graphics.DrawString( sChar, font, sbText, rect, sfTextFormatting );
+                        SolidBrush sbText = new SolidBrush( textColor );
+                        graphics.DrawString( sChar, font, sbText, rect, sfTextFormatting );
 
-                            //Draw a color coded pixel under the character denoting the LCD coordinates location
-                            graphics.FillRectangle(sbColor, iPosX + 1, iPosY + iCharHeight + 1, 1, 1);
-                        }
+                        //Draw a color coded pixel under the character denoting the LCD coordinates location
+                        SolidBrush sbColor = new SolidBrush(color);
+                        graphics.FillRectangle(sbColor, iPosX + 1, iPosY + iCharHeight + 1, 1, 1);
+                        sbText.Dispose();
+                        sbColor.Dispose();
 
                         iCharCount++;
                         iPosX += iCharWidth + 2;

@@ -302,19 +302,20 @@ namespace TFTFontGenerator
 
                         // Throwing everything off by 1 pixel it seems -- hence the extra fifth parameter (1)
                         Rectangle OutlineRect = new Rectangle(uiWController + CorrectFactorX - boundingBoxes[uiIndex].Left + 1, uiHController + CorrectFactorY, iBitWidth, iBitHeight);
-                        using (SolidBrush sbGlyph = new SolidBrush(cPicturedFontGlyphColor), sbCode = new SolidBrush(cFontColor))
-                        {
-                            gr.DrawString(sChar, oBitmapFont, sbGlyph, OutlineRect, format);
+                        SolidBrush sbGlyph = new SolidBrush(cPicturedFontGlyphColor);
+                        gr.DrawString(sChar, oBitmapFont, sbGlyph, OutlineRect, format);
 
-                            RectangleF szMeasure = gr.MeasureCharacterRanges(sChar, oPreProccesingFont, OutlineRect, format)[0].GetBounds(gr);
-                            // Writes the code pixel just below the glyph area; fnGenerateBinFile reads
-                            // this pixel back to recover the character code.
-                            gr.FillRectangle(sbCode,
-                                uiWController + 1,
-                                uiHController + iBitHeight + 1,
-                                1,
-                                1);
-                        }
+                        RectangleF szMeasure = gr.MeasureCharacterRanges(sChar, oPreProccesingFont, OutlineRect, format)[0].GetBounds(gr);
+                        // Writes the code pixel just below the glyph area; fnGenerateBinFile reads
+                        // this pixel back to recover the character code.
+                        SolidBrush sbCode = new SolidBrush(cFontColor);
+                        gr.FillRectangle(sbCode,
+                            uiWController + 1,
+                            uiHController + iBitHeight + 1,
+                            1,
+                            1);
+                        sbGlyph.Dispose();
+                        sbCode.Dispose();
 
                         uiCharIndex++;
                         uiWController += iBitWidth + 2;
