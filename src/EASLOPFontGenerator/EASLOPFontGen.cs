@@ -130,10 +130,8 @@ namespace EASLOPFontGenerator
             {
                 using (Graphics graphics = Graphics.FromImage(bitmap))
                 {
-                    int iCharCount = 0;
                     int iPosX = 0;
                     int iPosY = 0;
-                    int iCoordX = 0;
 
                     graphics.TextRenderingHint = trHint;
                     graphics.PageUnit = GraphicsUnit.Pixel;
@@ -142,11 +140,10 @@ namespace EASLOPFontGenerator
                     // For each char in a CJK list of unicode characters.
                     for(int i = 0; i < SInfo.llCharacterList.Count; i++)
                     {
-                        LinkedListNode<char> llnTemp = llnEachCharNode;
-                        Char s_Char = llnTemp.Value;
+                        Char s_Char = llnEachCharNode.Value;
 
                         //Color code the index the character is being written in ARGB
-                        int iIntColor = (int)s_Char;
+                        int iIntColor = s_Char;
                         // The character code is stored in the marker pixel below each cell: the
                         // high byte goes to green and the low byte to blue, and red is always 0
                         // for UTF-16 values.
@@ -172,7 +169,6 @@ namespace EASLOPFontGenerator
                         sbText.Dispose();
                         sbColor.Dispose();
 
-                        iCharCount++;
                         iPosX += iCharWidth + 2;
 
                         // Wraps after 16 cells, since iMaxWidth is exactly 16 cell widths.
@@ -181,7 +177,7 @@ namespace EASLOPFontGenerator
                             iPosX = 0;
                             iPosY += iCharHeight + 2;
                         }
-                        llnEachCharNode = llnTemp.Next;
+                        llnEachCharNode = llnEachCharNode.Next;
                     }
 
                     graphics.Flush();
@@ -269,13 +265,12 @@ namespace EASLOPFontGenerator
 
             int iPosX = 0;
             int iPosY = 0;
-            int iBaseFontUnicode = 1; //Start at 1
             //Add 2 because 2 pixel boarder between all data elements
             int iIncX = iCharWidth + 2;
             int iIncY = iCharHeight + 2;
             //Divide the bitmap height by the step size to find out
             //how many rows of characters we're going to read
-            int iDataStep = ((int)(iBitMapHeight / iIncY));
+            int iDataStep = iBitMapHeight / iIncY;
 
             //Generate new binary format
             using (BinaryWriter writer = new BinaryWriter(fsDest))
@@ -296,20 +291,19 @@ namespace EASLOPFontGenerator
 
                         //Read the color coded index pixel below the character
                         Color color = bitMap.GetPixel(iPosX + 1, iPosY + (iCharHeight + 1));
-                        // Blue holds the low byte of the character code and green the high byte;
-                        // the variable names do not match the channels.
-                        byte bRed = color.B; //LSB
+                        // Blue holds the low byte of the character code and green the high byte.
+                        byte bBlue = color.B; //LSB
                         byte bGreen = color.G; //MSB
 
                         //If we're past the end of the string pad in blanks
-                        if (bRed == 0x00 && bGreen == 0x00)
+                        if (bBlue == 0x00 && bGreen == 0x00)
                         {
                             iPosX += iIncX;
                         }
                         else
                         {
                             //Write 2 byte color index
-                            writer.Write(bRed); //LSB
+                            writer.Write(bBlue); //LSB
                             writer.Write(bGreen); //MSB
 
                             int iInlineBitCount = 0; //Mod 8 counter
@@ -342,7 +336,7 @@ namespace EASLOPFontGenerator
                                     {
                                         writer.Write(bAccum);
                                         iInlineBitCount = 0;
-                                        bAccum = (byte)0;
+                                        bAccum = 0;
                                     }
                                 }
                             }
@@ -354,9 +348,7 @@ namespace EASLOPFontGenerator
                                 iInlineBitCount = 0;
                             }
 
-                            bAccum = (byte)0;
-
-                            iBaseFontUnicode++;
+                            bAccum = 0;
 
                             // Resets x at the row end, so all 16 cells in a row are read before
                             // iPosY moves to the next row.
