@@ -17,8 +17,7 @@ namespace EASLOPFontGenerator
         /// </summary>
         internal LinkedList<char> fnLOPLanguageExtraction(string sPraxisConfigLoc)
         {
-            DataSet dsConfigData = new DataSet();
-            dsConfigData = this.ReadFromDatabase(sPraxisConfigLoc);
+            DataSet dsConfigData = ReadFromDatabase(sPraxisConfigLoc);
             return fnPopulateListFromDataBase(ref dsConfigData);
         }
 
@@ -93,10 +92,9 @@ namespace EASLOPFontGenerator
         {
             LinkedList<Char> llCJKData = new LinkedList<Char>();
             LinkedList<string> llStringHolder = new LinkedList<string>();
-            DataSet dsProbableCataForCJK = dsConfigData;
             DataTable dtTableToCheck;
 
-            foreach (DataTable dwCurrentTable in dsProbableCataForCJK.Tables)
+            foreach (DataTable dwCurrentTable in dsConfigData.Tables)
             {
                 dtTableToCheck = dwCurrentTable;
                 fnCheckColumnAndPopulateList(ref dtTableToCheck, ref llStringHolder);
@@ -129,7 +127,7 @@ namespace EASLOPFontGenerator
             }
             for (int i = 0; i < dcCurrColumnCollection.Count; i++)
             {
-                if (dcCurrColumnCollection[i].DataType.Equals("String".GetType()))
+                if (dcCurrColumnCollection[i].DataType.Equals(typeof(string)))
                 {
                     for(int j = 0; j < drCurrRowCollection.Count; j++)                
                     {

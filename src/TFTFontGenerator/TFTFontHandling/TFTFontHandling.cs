@@ -9,7 +9,7 @@ using Microsoft.Win32;
 using System.Text.RegularExpressions;
 
 /********************************************************************
- * Class 1: DBTFTFontExtraction
+ * Class: DBTFTFontExtraction
  * 
  *  Role:   The role of this class is to extract all the necessary text 
  *          which needs to be shown on the GUI of the Praxis
@@ -75,9 +75,7 @@ namespace TFTFontGenerator.TFTFontHandling
         /// </summary>
         internal LinkedList<char> fnLOPLanguageExtraction(string sPraxisConfigLoc)
         {
-            DataSet dsConfigData = new DataSet();
-
-            dsConfigData = ReadFromDatabase(sPraxisConfigLoc);
+            DataSet dsConfigData = ReadFromDatabase(sPraxisConfigLoc);
 
             return fnPopulateListFromDataBase(ref dsConfigData);
         }
@@ -88,17 +86,17 @@ namespace TFTFontGenerator.TFTFontHandling
         /// </summary>
         private DataSet ReadFromDatabase(string sPraxisConfigLoc)
         {
-            string x86MachieArch = "";
+            string aceClsid = "";
 
             #region Connection String Logic
 
             // The ACE 12.0 provider is detected only by its CLSID registry key; if the key is
-            // absent, x86MachieArch stays empty and the 64-bit branch below is skipped.
-            RegistryKey x86Rk = Registry.ClassesRoot.OpenSubKey(@"Microsoft.ACE.OLEDB.12.0\CLSID");
-            if (x86Rk != null)
+            // absent, aceClsid stays empty and the 64-bit branch below is skipped.
+            RegistryKey aceKey = Registry.ClassesRoot.OpenSubKey(@"Microsoft.ACE.OLEDB.12.0\CLSID");
+            if (aceKey != null)
             {
-                x86MachieArch = x86Rk.GetValue(null).ToString();
-                x86Rk.Close();
+                aceClsid = aceKey.GetValue(null).ToString();
+                aceKey.Close();
             }
 
             string cnString = "";
@@ -119,7 +117,7 @@ namespace TFTFontGenerator.TFTFontHandling
             }
             // When both conditions hold this assignment replaces any Jet string set above, so ACE
             // wins whenever it is registered on a 64-bit OS.
-            if (x86MachieArch != "" & (runningOn64BitOS == true))
+            if (aceClsid != "" & (runningOn64BitOS == true))
             {
                 // 64-bit
                 cnString = @"Provider =Microsoft.ACE.OLEDB.12.0;" + @"Data Source="+sPraxisConfigLoc+";Persist Security Info=True";
@@ -210,11 +208,9 @@ namespace TFTFontGenerator.TFTFontHandling
         {
             LinkedList<char> globalList = new LinkedList<char>();
             LinkedList<string> holdingList = new LinkedList<string>();
-            DataSet dCurrentDataSet = dsConfigData;
-
-            for(int i = 0; i < dCurrentDataSet.Tables.Count; i++)
+            for(int i = 0; i < dsConfigData.Tables.Count; i++)
             {
-                DataTable currentTable = dCurrentDataSet.Tables[i];
+                DataTable currentTable = dsConfigData.Tables[i];
 
                 fnCheckColumnAndPopulateList(ref currentTable, ref holdingList);
 
@@ -256,7 +252,7 @@ namespace TFTFontGenerator.TFTFontHandling
             {
                 // Compares against typeof(string); numeric and date columns are ignored because
                 // they cannot hold CJK text.
-                if (dcColumns[i].DataType.Equals("String".GetType()))
+                if (dcColumns[i].DataType.Equals(typeof(string)))
                 {
                     for (int j = 0; j < dcRows.Count; j++)
                     {
@@ -465,8 +461,6 @@ namespace TFTFontGenerator.TFTFontHandling
         /// </summary>
         public LinkedList<char> FontExtraction(string fileLocation)
         {
-            DataSet dataSet = new DataSet();
-
             return ReadWithLibrary(fileLocation);
 
         }
@@ -474,7 +468,7 @@ namespace TFTFontGenerator.TFTFontHandling
         private static LinkedList<char> ReadWithLibrary(string fileLocation)
         {
             Workbook masterWorkbook;
-            Worksheet masterWORKBOOKSheet;
+            Worksheet masterWorksheet;
             LinkedList<string> holdingList = new LinkedList<string>();
             LinkedList<char> globalList = new LinkedList<char>();
 
@@ -489,25 +483,22 @@ namespace TFTFontGenerator.TFTFontHandling
                     Console.WriteLine("AltLanguage file: {0}, can't be loaded.", fileLocation);
                     return null;
                 }
-                // Only the first sheet is read; a workbook with fewer than three sheets leaves the
-                // missing ones null.
-                masterWORKBOOKSheet = masterWorkbook.Worksheets[0];
-                Worksheet englishLanguageSheet = masterWorkbook.Worksheets.Count > 1 ? masterWorkbook.Worksheets[1] : null;
-                Worksheet altLanguageSheet = masterWorkbook.Worksheets.Count > 2 ? masterWorkbook.Worksheets[2] : null;
+                // Only the first sheet is read.
+                masterWorksheet = masterWorkbook.Worksheets[0];
                 // Requires more than one row; the first row is skipped as a header, and only
                 // columns 0 and 1 are collected.
-                if (masterWORKBOOKSheet.Cells.FirstRowIndex < masterWORKBOOKSheet.Cells.LastRowIndex)
+                if (masterWorksheet.Cells.FirstRowIndex < masterWorksheet.Cells.LastRowIndex)
                 {
-                    for (int i = masterWORKBOOKSheet.Cells.FirstRowIndex + 1; i <= masterWORKBOOKSheet.Cells.LastRowIndex; i++)
+                    for (int i = masterWorksheet.Cells.FirstRowIndex + 1; i <= masterWorksheet.Cells.LastRowIndex; i++)
                     {
                         string tempString;
-                        tempString = masterWORKBOOKSheet.Cells[i, 0].ToString();
+                        tempString = masterWorksheet.Cells[i, 0].ToString();
                         // Normalises CR, LF and CRLF to CRLF; this does not affect the CJK
                         // characters collected.
                         tempString = Regex.Replace(tempString, @"\r\n?|\n", "\r\n");
                         holdingList.AddLast(tempString);
 
-                        tempString = masterWORKBOOKSheet.Cells[i, 1].ToString();
+                        tempString = masterWorksheet.Cells[i, 1].ToString();
                         tempString = Regex.Replace(tempString, @"\r\n?|\n", "\r\n");
                         holdingList.AddLast(tempString);
                     }
@@ -614,7 +605,7 @@ namespace TFTFontGenerator.TFTFontHandling
 
             for (int i = 0; i < columns.Count; i++)
             {
-                if (columns[i].DataType.Equals("String".GetType()))
+                if (columns[i].DataType.Equals(typeof(string)))
                 {
                     for (int j = 0; j < rows.Count; j++)
                     {
