@@ -34,29 +34,29 @@ namespace TFTFontGenerator.TFTFontHandling
             char cDataCurrentByte;
 
             long lFileLength = fsFontFileToUpdate.Length;
-            BinaryReader binReadCRCCalcCalc = new BinaryReader(fsFontFileToUpdate);
+            BinaryReader binReadFontFile = new BinaryReader(fsFontFileToUpdate);
 
             for (long fileStPointer = 256; fileStPointer < lFileLength; fileStPointer++)
             {
                 // Each byte is widened to char (0 to 255) and fed into the CRC one at a time, with
                 // the running value carried forward.
-                cDataCurrentByte = (char)binReadCRCCalcCalc.ReadByte();
+                cDataCurrentByte = (char)binReadFontFile.ReadByte();
                 usCrcAccu = outCRCCalc.CalcCRCI(cDataCurrentByte, 1, usCrcAccu);
             }
 
             fsFontFileToUpdate.Position = 200;
 
-            BinaryWriter binwriteCRCCalcCalc = new BinaryWriter(fsFontFileToUpdate);
+            BinaryWriter binWriteFontFile = new BinaryWriter(fsFontFileToUpdate);
             // Writes the CRC as 2 little-endian bytes at offset 200.
-            binwriteCRCCalcCalc.Write(usCrcAccu);
+            binWriteFontFile.Write(usCrcAccu);
 
-            binwriteCRCCalcCalc.BaseStream.Position = 164;
+            binWriteFontFile.BaseStream.Position = 164;
             // Writes the total file length as a 4-byte little-endian uint at offset 164; these
             // writes stay inside the header, so the length does not change.
-            binwriteCRCCalcCalc.Write((uint)fsFontFileToUpdate.Length);
+            binWriteFontFile.Write((uint)fsFontFileToUpdate.Length);
 
-            binReadCRCCalcCalc.Close();
-            binwriteCRCCalcCalc.Close();
+            binReadFontFile.Close();
+            binWriteFontFile.Close();
             return 1;
         }
     }

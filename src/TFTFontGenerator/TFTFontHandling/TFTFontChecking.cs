@@ -8,7 +8,7 @@ namespace TFTFontGenerator.TFTFontHandling
     class TFTFontChecking
     {
         /********************************************************************
-        * Class 3: TFTFontChecking
+        * Class: TFTFontChecking
         * 
         *  Role:   The role of this class is to compare 2 lists. If the list to ssearch already contains the font file then no need to create a new one. Otherwise we continue by creating a 
         *          new font file and using it in the next function -  fnCreateTft Font File 

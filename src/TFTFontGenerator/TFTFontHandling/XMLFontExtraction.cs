@@ -13,7 +13,7 @@ namespace TFTFontGenerator.TFTFontHandling
     class XMLFontExtraction
     {
         private static string sXMLFilePrefix = @"Pal1131_XP";
-        private static string sXMLFILESuffix = @"-visualization.xml";
+        private static string sXMLFileSuffix = @"-visualization.xml";
 
         /// <summary>
         /// These are substring replacements, so a path such as fonts\lp-chinese.bin becomes
@@ -51,15 +51,15 @@ namespace TFTFontGenerator.TFTFontHandling
             }
             LinkedList<string> llTextStrings = new LinkedList<string>();
             // Loop through the list of XPs to extract the XML File corresponding with each.
-            foreach (int sXPNumber in llXPNumbers)
+            foreach (int iXPNumber in llXPNumbers)
             {
                 // For XP 3 this gives <folder>XP\XP3\Pal1131_XP3-visualization.xml.
-                string sIndXPFolder = sPraxisFolderLoc + @"XP\" + String.Format("XP{0}", sXPNumber);
-                string sIndXPXMLFile = sIndXPFolder + @"\" + sXMLFilePrefix + String.Format("{0}", sXPNumber) + sXMLFILESuffix;
+                string sIndXPFolder = sPraxisFolderLoc + @"XP\" + String.Format("XP{0}", iXPNumber);
+                string sIndXPXMLFile = sIndXPFolder + @"\" + sXMLFilePrefix + String.Format("{0}", iXPNumber) + sXMLFileSuffix;
                 if (!File.Exists(sIndXPXMLFile))
                 {
                     // File Not Found, Move on to the next XP Number
-                    Console.WriteLine("XML file for XP{0} could not be found.", sXPNumber);
+                    Console.WriteLine("XML file for XP{0} could not be found.", iXPNumber);
                     continue;
                 }
                 // File Found, attempt to retrieve the text strings. 

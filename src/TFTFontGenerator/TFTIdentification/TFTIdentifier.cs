@@ -21,14 +21,14 @@ namespace TFTFontGenerator.TFTIdentification
         internal int fnIdentifyXPs( string sPraxisConfigLoc, ref LinkedList<int> llXPNumbers, ref LinkedList<string> llXPIPs )
         {
             // determining the appropriate connection string to connect with the DB...
-            string sConnection = "";
+            string sAceClsid = "";
             RegistryKey classKey = Registry.ClassesRoot.OpenSubKey("Microsoft.ACE.OLEDB.12.0\\CLSID");
             if( classKey != null ) {
-                sConnection = classKey.GetValue(null).ToString();
+                sAceClsid = classKey.GetValue(null).ToString();
                 classKey.Close();
             }
             // basically finding the OS
-            string sOSArch = "";
+            string sConnection = "";
             // Throws if PROCESSOR_ARCHITECTURE is not set, because ToUpper is called on the result
             // directly.
             string currOSArch = System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE").ToUpper();
@@ -37,16 +37,16 @@ namespace TFTFontGenerator.TFTIdentification
             // Jet is chosen only for a 32-bit process on a system with no SysWow64 folder, meaning
             // a purely 32-bit Windows.
             if( currOSArch == "X86" && !boSysWow ) {
-                sOSArch = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + sPraxisConfigLoc + ";Persist Security Info=True";
+                sConnection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + sPraxisConfigLoc + ";Persist Security Info=True";
             }
             // A non-short-circuit &, so both sides are always evaluated; when SysWow64 exists and
             // the ACE class is registered, this overrides the Jet string chosen above.
-            if( sConnection != "" & boSysWow) {
-                sOSArch = "Provider =Microsoft.ACE.OLEDB.12.0;Data Source=" + sPraxisConfigLoc + ";Persist Security Info=True";
+            if( sAceClsid != "" & boSysWow) {
+                sConnection = "Provider =Microsoft.ACE.OLEDB.12.0;Data Source=" + sPraxisConfigLoc + ";Persist Security Info=True";
             }
             // if none of the two able to find a connection string, use the best guess!
-            if( sOSArch == "" ) {
-                sOSArch = @"Provider=Microsoft.Jet.OLEDB.4.0;Mode=Share Deny None;" +
+            if( sConnection == "" ) {
+                sConnection = @"Provider=Microsoft.Jet.OLEDB.4.0;Mode=Share Deny None;" +
                                      @"Data Source=" + sPraxisConfigLoc + ";";
             }
 
@@ -57,7 +57,7 @@ namespace TFTFontGenerator.TFTIdentification
 
             // 1. first create an OleDb Connection and open it
             try {
-                oledbConection = new OleDbConnection( sOSArch );
+                oledbConection = new OleDbConnection( sConnection );
                 oledbConection.Open();
             }catch( Exception e ) {
                 Console.WriteLine("Error: Failed to create a database connection. \n{0}", e.Message);
@@ -206,7 +206,7 @@ namespace TFTFontGenerator.TFTIdentification
             string columnOne = "XProcessorNumber"; // possible arguments to be sent from the main function
             string columnTwo = "IPAddress"; 
 
-            // validating the column names within the source table...Step 1.
+            // validating the column names within the source table...
             for (int columnInd=0; columnInd < dtTFTDataTable.Columns.Count; columnInd++ ) {
                 if( dtTFTDataTable.Columns[columnInd].ColumnName.Equals(columnOne) ) {
                     iXPNumColInd = columnInd;

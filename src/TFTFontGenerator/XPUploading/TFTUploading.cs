@@ -28,15 +28,15 @@ namespace TFTFontGenerator.XPUploading
             llXPList.CopyTo(sListCopy, 0);
             // Returns 1 once all are done, whatever each upload's result was; results stay on the
             // workers and are not collected.
-            int stringPoolEntry = llXPList.Count;
+            int iNumXPs = llXPList.Count;
             
 
-            ManualResetEvent[] manualEvents = new ManualResetEvent[stringPoolEntry];
-            XPParallelUpload[] xpUploader = new XPParallelUpload[stringPoolEntry];
+            ManualResetEvent[] manualEvents = new ManualResetEvent[iNumXPs];
+            XPParallelUpload[] xpUploader = new XPParallelUpload[iNumXPs];
 
             // Parallel Upload Logic
-            Console.WriteLine("Uploading {0} XPs...", stringPoolEntry);
-            for (int uiIndex = 0; uiIndex < stringPoolEntry; uiIndex++)
+            Console.WriteLine("Uploading {0} XPs...", iNumXPs);
+            for (int uiIndex = 0; uiIndex < iNumXPs; uiIndex++)
             {
                 manualEvents[uiIndex] = new ManualResetEvent(false);
                 XPParallelUpload tempPU = new XPParallelUpload(sListCopy[uiIndex], sLPFileLoc, manualEvents[uiIndex]);
@@ -98,7 +98,7 @@ namespace TFTFontGenerator.XPUploading
         {
 
             // This lists the tries for a pinger
-            int iUploadRetries = 90;
+            int iStableXPWaitTries = 90;
             int iRetriesDefault = 2;
             Int32 iPingableResult = 0;
 
@@ -124,7 +124,7 @@ namespace TFTFontGenerator.XPUploading
 
                 iPingableResult = 0;
                 // double check that we can actually ping
-                for (int iResponseCheck = 0; iResponseCheck < iUploadRetries && iPingableResult == 0; iResponseCheck++)
+                for (int iResponseCheck = 0; iResponseCheck < iStableXPWaitTries && iPingableResult == 0; iResponseCheck++)
                 {
                     iPingableResult = XPPinger(sXPIPAddress, iRetriesDefault);
                 }
@@ -167,14 +167,14 @@ namespace TFTFontGenerator.XPUploading
         private Int32 XPPinger(string sIPAddress, Int32 iTries)
         {
             // Each ping sends a 500 ms timeout; send errors count as a failed attempt.
-            int iPingSize = 500;            
+            int iTimeToWait = 500;            
             Ping pingXP = new Ping();
             PingReply pingR = null;
             for (int iIndex = 0; iIndex < iTries; iIndex++)
             {
                 try
                 {
-                     pingR = pingXP.Send(sIPAddress, iPingSize);
+                     pingR = pingXP.Send(sIPAddress, iTimeToWait);
                 }
                 catch
                 {
