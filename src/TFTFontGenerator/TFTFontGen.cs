@@ -177,9 +177,8 @@ namespace TFTFontGenerator
             }
 
             // Rows of 16 cells, rounded up: 40 characters of 16x16 give 3 rows, 3*18 = 54 pixels.
-            // This value is passed as the bitmap height, and iGMapHeight as the width.
-            int iGMapWidth = ((uiCharLength + 16 - 1) / 16) * (iBitHeight + iFontSize_DivFactor);
-            int iGMapHeight = 16 * (iBitWidth + iFontSize_DivFactor);
+            int iGMapHeight = ((uiCharLength + 16 - 1) / 16) * (iBitHeight + iFontSize_DivFactor);
+            int iGMapWidth = 16 * (iBitWidth + iFontSize_DivFactor);
 
             StringFormat format = new StringFormat();
             format.FormatFlags = StringFormatFlags.NoClip;
@@ -189,9 +188,7 @@ namespace TFTFontGenerator
 
             TextRenderingHint hint = TextRenderingHint.SingleBitPerPixelGridFit;
 
-            // The bitmap is created with width iGMapHeight and height iGMapWidth, which puts 16
-            // columns across.
-            using (Bitmap bmFontMap = new Bitmap(iGMapHeight, iGMapWidth))
+            using (Bitmap bmFontMap = new Bitmap(iGMapWidth, iGMapHeight))
             {
                 using (Graphics gr = Graphics.FromImage(bmFontMap))
                 {
@@ -200,7 +197,6 @@ namespace TFTFontGenerator
                     gr.PageUnit = GraphicsUnit.Pixel;
 
                     // Controllers for character extraction loops
-                    int uiCharIndex = 0;
                     int uiHController = 0;
                     int uiWController = 0;
 
@@ -251,12 +247,7 @@ namespace TFTFontGenerator
                             LinkedListNode<char> llLocalCharTest = SInfo.llCharacterList.First;
                             for (int uiCharIndexLocal = 0; uiCharIndexLocal < SInfo.llCharacterList.Count; uiCharIndexLocal++)
                             {
-                                char cChar = (char)llLocalCharTest.Value;
-                                int iChar = cChar;
-                                // The character code is split into RGB so it can later be stored
-                                // as a marker pixel; with a 16-bit char the red part is always 0.
-                                Color cFontColor = Color.FromArgb(iChar >> 16, iChar >> 8, iChar & 0xFF);
-
+                                char cChar = llLocalCharTest.Value;
                                 string sChar = String.Format("{0}", cChar);
 
                                 // Each glyph is measured on a cleared transparent cell; any
@@ -287,8 +278,10 @@ namespace TFTFontGenerator
                     LinkedListNode<char> llChar = SInfo.llCharacterList.First;
                     for (int uiIndex = 0; uiIndex < SInfo.llCharacterList.Count; uiIndex++)
                     {
-                        char cChar = (char)llChar.Value;
+                        char cChar = llChar.Value;
                         int iChar = cChar;
+                        // The character code is split into RGB so it can be stored as a marker
+                        // pixel; with a 16-bit char the red part is always 0.
                         Color cFontColor = Color.FromArgb(iChar >> 16, iChar >> 8, iChar & 0xFF);
 
                         // BITMAP GLYPH DRAWING
@@ -305,7 +298,6 @@ namespace TFTFontGenerator
                         SolidBrush sbGlyph = new SolidBrush(cPicturedFontGlyphColor);
                         gr.DrawString(sChar, oBitmapFont, sbGlyph, OutlineRect, format);
 
-                        RectangleF szMeasure = gr.MeasureCharacterRanges(sChar, oPreProccesingFont, OutlineRect, format)[0].GetBounds(gr);
                         // Writes the code pixel just below the glyph area; fnGenerateBinFile reads
                         // this pixel back to recover the character code.
                         SolidBrush sbCode = new SolidBrush(cFontColor);
@@ -317,13 +309,12 @@ namespace TFTFontGenerator
                         sbGlyph.Dispose();
                         sbCode.Dispose();
 
-                        uiCharIndex++;
-                        uiWController += iBitWidth + 2;
+                        uiWController += iBitWidth + iFontSize_DivFactor;
                         // Wraps after 16 cells, since the sheet width is 16 * (width + 2).
                         if (uiWController >= bmFontMap.Width)
                         {
                             uiWController = 0;
-                            uiHController += iBitHeight + 2;
+                            uiHController += iBitHeight + iFontSize_DivFactor;
                         }
 
                         llChar = llChar.Next;
@@ -364,7 +355,6 @@ namespace TFTFontGenerator
             try
             {
                 bmGlyphMap = (Bitmap)Bitmap.FromFile(sGFont.Replace('\\', Path.DirectorySeparatorChar));
-                int iGMapHeightLocal = bmGlyphMap.Height;
             }
             catch
             {
@@ -489,9 +479,7 @@ namespace TFTFontGenerator
 
                 binWrite.Write((UInt32)(SInfo.llCharacterList.Count + iFontInitAdj_Factor)); //uiWCharNum (CHARS INCLUDED)
 
-                UInt32 uiShiftLogic = 0x00000000
-                    | (UInt32)((UInt32)SInfo.CorrectFactorX << 8)
-                    | (UInt32)SInfo.CorrectFactorY;
+                UInt32 uiShiftLogic = ((UInt32)SInfo.CorrectFactorX << 8) | SInfo.CorrectFactorY;
                 binWrite.Write(uiShiftLogic); //GlyphCorrector - 0xXXYY - XX = CorrectFactorX, YY = CorrectFactorY
 
                 if (uiFontInitialArray != null)
