@@ -18,15 +18,15 @@ namespace Network
         public byte UnitID;
 
         // Check MBAP header for standard protocol
-        public bool CheckMBAPHdrForProtocol(ushort i_wPrtotocol)
+        public bool CheckMBAPHdrForProtocol(ushort i_wProtocol)
         {
-             return this.Protocol == i_wPrtotocol;
+             return this.Protocol == i_wProtocol;
         }
 
         // Standard Modbus Protocol Processing. 
-        public void SetMBAPHdrForProtocol(ushort i_wPrtotocol)
+        public void SetMBAPHdrForProtocol(ushort i_wProtocol)
         {
-            Protocol = i_wPrtotocol;
+            Protocol = i_wProtocol;
         }
         
         // Set Length of remaining bytes in frame.
@@ -63,7 +63,6 @@ namespace Network
         // Get the mbap header 
         public byte GetMBAPFromUDPFrame(ref MBAP_HEADER o_pHeader)
         {
-            MBAP_HEADER header = Header;
             // If either header is null, 0 is returned and o_pHeader is left unchanged.
             if (o_pHeader == null || Header == null)
             {
@@ -72,10 +71,10 @@ namespace Network
 
             // These swaps undo the in-place swap done by SetMBAPToUDPFrame, so o_pHeader receives
             // host-order values.
-            o_pHeader.TransactionID = MBTOHs(header.TransactionID);
-            o_pHeader.Protocol = MBTOHs(header.Protocol);
-            o_pHeader.SetMBAPHdrLength(MBTOHs(header.ReturnMBAPHdrLength()));
-            o_pHeader.UnitID = header.UnitID;
+            o_pHeader.TransactionID = MBTOHs(Header.TransactionID);
+            o_pHeader.Protocol = MBTOHs(Header.Protocol);
+            o_pHeader.SetMBAPHdrLength(MBTOHs(Header.ReturnMBAPHdrLength()));
+            o_pHeader.UnitID = Header.UnitID;
             
             return 1;
         }
@@ -101,12 +100,11 @@ namespace Network
         // Set MBAP to UDP Frame
         public byte SetMBAPToUDPFrame()
         {
-            // This is the same object as Header, so the swap changes the shared instance. Calling
-            // it twice restores the original order.
-            MBAP_HEADER header = Header;
-            header.TransactionID = HTOMBs(header.TransactionID);
-            header.Protocol = HTOMBs(header.Protocol);
-            header.SetMBAPHdrLength(HTOMBs(header.ReturnMBAPHdrLength()));
+            // The swap changes the shared Header instance. Calling it twice restores the original
+            // order.
+            Header.TransactionID = HTOMBs(Header.TransactionID);
+            Header.Protocol = HTOMBs(Header.Protocol);
+            Header.SetMBAPHdrLength(HTOMBs(Header.ReturnMBAPHdrLength()));
 
             return 1;
         }
@@ -115,23 +113,19 @@ namespace Network
         public byte SetPraxisMsgToUDPFrame(ref PRAXIS_MSG pmPXMsg)
         {
 
-            // Set the lower byte of Message Length
-            Byte byTemp = (Byte)(pmPXMsg.Header.fnReturnLength() & 0x00FF);
             // Body layout: bytes 0-1 hold the message length and bytes 2-3 the message ID, each
             // low byte first, followed by the data from byte 4.
-            Body[0] = byTemp;
+            // Set the lower byte of Message Length
+            Body[0] = (Byte)(pmPXMsg.Header.fnReturnLength() & 0x00FF);
             
             // Set the higher byte of Message Length
-            byTemp = (Byte)(pmPXMsg.Header.fnReturnLength() >> 8);
-            Body[1] = byTemp;
+            Body[1] = (Byte)(pmPXMsg.Header.fnReturnLength() >> 8);
 
             // Set the lower byte of Message ID
-            byTemp = (Byte)(pmPXMsg.Header.MsgID & 0x00FF);
-            Body[2] = byTemp;
+            Body[2] = (Byte)(pmPXMsg.Header.MsgID & 0x00FF);
 
             // Set the higher byte of Message ID
-            byTemp = (Byte)(pmPXMsg.Header.MsgID >> 8);
-            Body[3] = byTemp;
+            Body[3] = (Byte)(pmPXMsg.Header.MsgID >> 8);
 
             // According to the latest protocol 02/09/2015. Message Length Includes Message ID.
             for (int i = 0; i < pmPXMsg.Header.fnReturnLength() + 2; i++)
@@ -164,7 +158,7 @@ namespace Network
 
         // Length is Private as defined by the protocol and all messages starting with a particular MessageID
         // Should have a pre-defined length. 
-        private ushort Length = (ushort)(sizeof(UInt16)); 
+        private ushort Length = sizeof(UInt16); 
         
         // Returns the length of the Message
         public ushort fnReturnLength()
@@ -195,7 +189,7 @@ namespace Network
         /// Each instance starts with 0xFFFF, and fResetXProcessor copies this value into the MBAP
         /// protocol field.
         /// </summary>
-        private ushort MBAP_PROT_PRAXIS_IOES = (ushort)0xFFFF;
+        private ushort MBAP_PROT_PRAXIS_IOES = 0xFFFF;
 
         // Message Payload
         public PRAXIS_MSG_HEADER Header = new PRAXIS_MSG_HEADER();
@@ -263,7 +257,7 @@ namespace Network
             sIPAddress = strIPAddress;
 
             // Here Send the message for Reset Processor
-            pmhMsgHeader.MsgID = (ushort)195;
+            pmhMsgHeader.MsgID = 195;
             pmMsg.Header = pmhMsgHeader;
 
             mhMHeader.SetMBAPHdrForProtocol(pmMsg.fnReturnPROT_PRAXIS_IOES());
@@ -282,11 +276,11 @@ namespace Network
                 pmMsg.Header.fnSetLength(i_wLength);
                 if (i_iValue == 1)
                 {
-                    pmMsg.Data[2] = (byte)0x02;
+                    pmMsg.Data[2] = 0x02;
                 }
                 else
                 {
-                    pmMsg.Data[2] = (byte)0x01;
+                    pmMsg.Data[2] = 0x01;
                 }
             }
 
@@ -322,8 +316,6 @@ namespace Network
             ufpPayLoad.SetMBAPToUDPFrame();
             ufpPayLoad.SetPraxisMsgToUDPFrame(ref pmMsg);
 
-            UInt16 length = (UInt16)mhMHeader.ReturnMBAPHdrLength();
-            UInt16 hdrLenSz = (UInt16)mhMHeader.fnGetMBAPHdrSize();
             byte[] bytes = this.fnConvertPayloadToByteArray();
             
             try
@@ -356,29 +348,22 @@ namespace Network
             byte[] result = new byte[size];
             // MBAP
             // Transaction Identifier: Lower 8 bits
-            Byte byTemp = (Byte)(ufpPayLoad.Header.TransactionID & 0x00FF);
-            result[0] = byTemp;
+            result[0] = (Byte)(ufpPayLoad.Header.TransactionID & 0x00FF);
             // Transaction Identifier: Higher 8 bits
-            byTemp = (Byte)(ufpPayLoad.Header.TransactionID >> 8);
-            result[1] = byTemp;
+            result[1] = (Byte)(ufpPayLoad.Header.TransactionID >> 8);
 
             // Protocol: Lower 8 bits
-            byTemp = (Byte)(ufpPayLoad.Header.Protocol & 0x00FF);
-            result[2] = byTemp;
+            result[2] = (Byte)(ufpPayLoad.Header.Protocol & 0x00FF);
             // Protocol: Higher 8bits
-            byTemp = (Byte)(ufpPayLoad.Header.Protocol >> 8);
-            result[3] = byTemp;
+            result[3] = (Byte)(ufpPayLoad.Header.Protocol >> 8);
 
             // Set the lower byte of MBAP Length
-            byTemp = (Byte)((ufpPayLoad.Header.ReturnMBAPHdrLength() & 0x00FF));
-            result[4] = byTemp;
+            result[4] = (Byte)(ufpPayLoad.Header.ReturnMBAPHdrLength() & 0x00FF);
             // Set the higher byte of MBAP Length
-            byTemp = (Byte)((ufpPayLoad.Header.ReturnMBAPHdrLength()) >> 8);
-            result[5] = byTemp;
+            result[5] = (Byte)(ufpPayLoad.Header.ReturnMBAPHdrLength() >> 8);
 
             // UnitID
-            byTemp = (Byte)(ufpPayLoad.Header.UnitID);
-            result[6] = byTemp;
+            result[6] = ufpPayLoad.Header.UnitID;
 
             // Store the remaining bytes in the buffer
             for (int i = 7; i < size; i++)
