@@ -247,33 +247,33 @@ namespace CJKEAS_Support_Plugin
         private string GetDBConString(string strPath)
         {
 
-            string strJetConStr = "";
+            string strAceClsid = "";
             // A CLSID entry for ACE 12 in the registry is taken to mean the ACE provider is
             // installed.
             RegistryKey rkACOLEDB = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("Microsoft.ACE.OLEDB.12.0\\CLSID");
             if (rkACOLEDB != null)
             {
                 //Has ACE 12 OLEDB
-                strJetConStr = rkACOLEDB.GetValue(null).ToString() == "" ? "" : rkACOLEDB.GetValue(null).ToString();
+                strAceClsid = rkACOLEDB.GetValue(null).ToString();
                 rkACOLEDB.Close();
             }
             string Provider = "";
-            string bit64Env = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE").ToUpper();
-            bool windir = false;
+            string strProcArchitecture = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE").ToUpper();
+            bool is64BitOS = false;
             // A SysWow64 folder is used as the sign of a 64-bit Windows.
             if (Directory.Exists("C:\\Windows\\SysWow64"))
             {
-                windir = true;
+                is64BitOS = true;
             }
             // 32-bit Windows uses Jet 4.0; the check for 64-bit ACE below runs afterwards and wins
             // if both match.
-            if (bit64Env == "X86" && !windir)
+            if (strProcArchitecture == "X86" && !is64BitOS)
             //32bit
             {
                 Provider = @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + strPath + @"Config.mdb;Persist Security Info=True";
             }
             //64bit , has ACE 12 OLEDB, has microsoft acess package
-            if (strJetConStr != "" & windir)
+            if (strAceClsid != "" & is64BitOS)
             {
                 Provider = @"Provider =Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + @"Config.mdb;Persist Security Info=True";
             }

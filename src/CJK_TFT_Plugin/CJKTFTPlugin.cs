@@ -371,13 +371,13 @@ namespace CJK_TFT_Plugin
         //-----------------------------------------------
         private string GetDBConString(string strPath)
         {
-            string strAccessConn = "";
+            string strAceClsid = "";
             // The ACE provider counts as installed only when this class key exists; its default
             // value just has to be non-empty.
             RegistryKey Key = Registry.ClassesRoot.OpenSubKey(@"Microsoft.ACE.OLEDB.12.0\CLSID");
             if (Key != null)
             {
-                strAccessConn = Key.GetValue(null).ToString();
+                strAceClsid = Key.GetValue(null).ToString();
                 Key.Close();
             }
 
@@ -397,7 +397,7 @@ namespace CJK_TFT_Plugin
 
             // The non-short-circuit & still gives the plain AND result here, since both operands
             // are bool.
-            if (strAccessConn != "" & is64BitResult)
+            if (strAceClsid != "" & is64BitResult)
                 strDbPath = "Provider =Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + "Config.mdb;Persist Security Info=True";
 
             if (strDbPath == "")
@@ -657,7 +657,7 @@ namespace CJK_TFT_Plugin
                     catch
                     {
                         Console.WriteLine("Error: Could not backup LP file in Firmware folder.");
-                        Console.WriteLine("LP file can still be found in " + sPraxisFolderLoc + @"\Setup\CJKTFT\Generated\lp-tft-cjk.bin");
+                        Console.WriteLine("LP file can still be found in " + sPraxisFolderLoc + sPraxisSubLocLPFile);
                         return 0;
                     }
                 }
@@ -676,7 +676,7 @@ namespace CJK_TFT_Plugin
                 catch
                 {
                     Console.WriteLine("Error: Could not copy generated LP file to firmware folder.");
-                    Console.WriteLine("LP file can still be found in " + sPraxisFolderLoc + @"\Setup\CJKTFT\Generated\lp-tft-cjk.bin");
+                    Console.WriteLine("LP file can still be found in " + sPraxisFolderLoc + sPraxisSubLocLPFile);
                     return 0;
                 }
             }
