@@ -191,7 +191,7 @@ namespace CJK_TFT_Plugin
         /// Builds the character list from the generator's built-in default set instead of the
         /// project sources, ignoring both arguments.
         /// </summary>
-        private LinkedList<char> ExtractorTwo(string sPraxisFolderLoc, ref LinkedList<int> llXPNumbers)
+        private LinkedList<char> DefaultSetExtractor(string sPraxisFolderLoc, ref LinkedList<int> llXPNumbers)
         {
             LinkedList<char> llCJKCharList = new LinkedList<char>();
             foreach (ushort ucUnicode in (new TFTFontGenerator.TFTFontHandling.BaseFontContainers()).Font_Chars_Def)

@@ -223,10 +223,10 @@ namespace EASLOPFontGenerator
             }
 
             //Build the full path of the source file
-            String sSourFile = "lp-lcd-base.bin";
+            String sSourceFile = "lp-lcd-base.bin";
             // The base file lp-lcd-base.bin is read from the folder above Generated, which is
             // CJKEAS.
-            String sSourcePath = Path.Combine(SInfo.sOutputDir + @"..\", sSourFile);
+            String sSourcePath = Path.Combine(SInfo.sOutputDir + @"..\", sSourceFile);
             FileStream fsSource;
             try
             {

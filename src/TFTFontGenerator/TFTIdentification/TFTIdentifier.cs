@@ -161,12 +161,12 @@ namespace TFTFontGenerator.TFTIdentification
             // Starts at 1 rather than -1, so the check for a missing BoardType column below can
             // never trigger, and a missing column would leave index 1 in use.
             int iBrdTypeColInd = 1;
-            string columnName = "XProcessorNumber"; // possible arguments to be sent from the main function
+            string xpNumberColumn = "XProcessorNumber"; // possible arguments to be sent from the main function
             string boardTypeColumn = "BoardType"; 
 
             // identifying the index for the xp numeberints...
             for (int columnInd=0; columnInd < dtTFTDataTable.Columns.Count; columnInd++ ) {
-                if( dtTFTDataTable.Columns[columnInd].ColumnName.Equals(columnName) ) {
+                if( dtTFTDataTable.Columns[columnInd].ColumnName.Equals(xpNumberColumn) ) {
                     iXPNumColInd = columnInd;
                     break;
                 }
@@ -203,12 +203,12 @@ namespace TFTFontGenerator.TFTIdentification
             DataRowCollection rows = dtTFTDataTable.Rows;
             int iXPNumColInd = -1;
             int iXPIPColInd = -1;
-            string columnOne = "XProcessorNumber"; // possible arguments to be sent from the main function
-            string columnTwo = "IPAddress"; 
+            string xpNumberColumn = "XProcessorNumber"; // possible arguments to be sent from the main function
+            string ipAddressColumn = "IPAddress"; 
 
             // validating the column names within the source table...
             for (int columnInd=0; columnInd < dtTFTDataTable.Columns.Count; columnInd++ ) {
-                if( dtTFTDataTable.Columns[columnInd].ColumnName.Equals(columnOne) ) {
+                if( dtTFTDataTable.Columns[columnInd].ColumnName.Equals(xpNumberColumn) ) {
                     iXPNumColInd = columnInd;
                     break;
                 }
@@ -218,7 +218,7 @@ namespace TFTFontGenerator.TFTIdentification
                 return;
             }
             for (int columnInd=0; columnInd < dtTFTDataTable.Columns.Count; columnInd++ ) {
-                if( dtTFTDataTable.Columns[columnInd].ColumnName.Equals(columnTwo) ) {
+                if( dtTFTDataTable.Columns[columnInd].ColumnName.Equals(ipAddressColumn) ) {
                     iXPIPColInd = columnInd;
                     break;
                 }
